@@ -19,6 +19,7 @@ namespace PS_VelraRen
 
         internal static string URL = "";
         internal static string URLR = "";
+        internal static string URLS = "http://webservices.example/PSServiciosMP/PSServicioMP.svc";
 
         public string estatus = "";
         public string mensajeDelEstatus = "";
@@ -43,8 +44,9 @@ namespace PS_VelraRen
 
         
 
-        public string urlAccion = "";
-        public string urlRespuesta = "";
+        public string urlAccion { get { return URL; } set { URL = value; } }
+        public string urlRespuesta { get { return URLR; } set { URLR = value; } }
+        public string urlServicio { get { return URLS; } set { URLS = value; } }
         
 
         public string tipoTarjeta = "";
@@ -561,7 +563,7 @@ namespace PS_VelraRen
                         basicHttpBinding.CloseTimeout = new TimeSpan(0, 3, 0);
                         basicHttpBinding.SendTimeout = new TimeSpan(0, 3, 0);
                         basicHttpBinding.ReceiveTimeout = new TimeSpan(0, 3, 0);
-                        EndpointAddress endpointAddress = new EndpointAddress("http://webservices.example/PSServiciosMP/PSServicioMP.svc");
+                        EndpointAddress endpointAddress = new EndpointAddress(URLS);
                         PSServicioMPClient cliente = new PSServicioMPClient(basicHttpBinding, endpointAddress);
 
                         if (!transaccionExitosa)
@@ -924,7 +926,7 @@ namespace PS_VelraRen
                         basicHttpBinding.CloseTimeout = new TimeSpan(0, 3, 0);
                         basicHttpBinding.SendTimeout = new TimeSpan(0, 3, 0);
                         basicHttpBinding.ReceiveTimeout = new TimeSpan(0, 3, 0);
-                        EndpointAddress endpointAddress = new EndpointAddress("http://webservices.example/PSServiciosMP/PSServicioMP.svc");
+                        EndpointAddress endpointAddress = new EndpointAddress(URLS);
                         PSServicioMPClient cliente = new PSServicioMPClient(basicHttpBinding, endpointAddress);
                         
                         if (!transaccionExitosa)
@@ -963,7 +965,7 @@ namespace PS_VelraRen
                     basicHttpBinding.CloseTimeout = new TimeSpan(0, 3, 0);
                     basicHttpBinding.SendTimeout = new TimeSpan(0, 3, 0);
                     basicHttpBinding.ReceiveTimeout = new TimeSpan(0, 3, 0);
-                    EndpointAddress endpointAddress = new EndpointAddress("http://webservices.example/PSServiciosMP/PSServicioMP.svc");
+                    EndpointAddress endpointAddress = new EndpointAddress(URLS);
 
                     PSServicioMPClient cliente = new PSServicioMPClient(basicHttpBinding, endpointAddress);
                     if (cliente.GuardaMovimiento(0, "", 0, 0, "", "", "", DateTime.Now.ToString("yyyyMMdd"),
@@ -998,7 +1000,7 @@ namespace PS_VelraRen
                 basicHttpBinding.CloseTimeout = new TimeSpan(0, 3, 0);
                 basicHttpBinding.SendTimeout = new TimeSpan(0, 3, 0);
                 basicHttpBinding.ReceiveTimeout = new TimeSpan(0, 3, 0);
-                EndpointAddress endpointAddress = new EndpointAddress("http://webservices.example/PSServiciosMP/PSServicioMP.svc");
+                EndpointAddress endpointAddress = new EndpointAddress(URLS);
 
                 PSServicioMPClient cliente = new PSServicioMPClient(basicHttpBinding, endpointAddress);
                 cliente.GuardaInvalida(referencia_);

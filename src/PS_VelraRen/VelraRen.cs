@@ -429,11 +429,11 @@ namespace PS_VelraRen
             string resultado = "901";
             
 
-            while (resultado == "901" || resultado == "")
+            while (resultado == "901")
             {
                 resultado = respuesta(id_Solicitado, claveOperacion_);
             }
-            if (resultado == "900")
+            if (resultado == "900" || resultado == "")
             {
                 if (resultado != "")
                 {
@@ -598,11 +598,11 @@ namespace PS_VelraRen
 
           
 
-            while (resultado == "901" || resultado == "")
+            while (resultado == "901")
             {
                 resultado = respuesta(id_Solicitado, claveOperacion_);
             }
-            if (resultado == "900")
+            if (resultado == "900" || resultado == "")
             {
                 if (resultado != "")
                 {
@@ -771,11 +771,11 @@ namespace PS_VelraRen
             XmlDocument oXML = new XmlDocument();
 
             string resultado = "901";
-            while (resultado == "901" || resultado == "")
+            while (resultado == "901")
             {
                 resultado = respuesta(id_Solicitud, claveOperacion);
             }
-            if (resultado == "900")
+            if (resultado == "900" || resultado == "")
             {
                 if (resultado != "")
                 {

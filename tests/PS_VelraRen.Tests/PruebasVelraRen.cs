@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Servidores;
 using Xunit;
 
@@ -17,6 +18,7 @@ namespace PS_VelraRen.Tests
         private readonly Servidor servidor;
         private readonly string direccion;
         private readonly string hoy = DateTime.Now.ToString("yyyy-MM-dd");
+        private const string sinServidor = "http://127.0.0.1:1/";
 
         public PruebasVelraRen()
         {
@@ -51,6 +53,14 @@ namespace PS_VelraRen.Tests
             return v;
         }
 
+        // Sin servidor la operación debe terminar, no preguntar para siempre: si a los 60 s sigue
+        // preguntando, Nueva() le devuelve el servidor para que termine y la prueba falle.
+        private void Termina(Action operacion)
+        {
+            using (new Timer(_ => Nueva(), null, 60000, Timeout.Infinite))
+                operacion();
+        }
+
         private List<Dictionary<string, string>> Guardados(string referPS)
         {
             return servidor.Servicio.Movimientos.FindAll(m => m["REFER_PS"] == referPS);
@@ -73,6 +83,13 @@ namespace PS_VelraRen.Tests
             Assert.Equal("R-1", m["NUM_TRANSAC"]);
             Assert.Equal("150.5", m["IMPORTE_MOVTC"]);
             Assert.Equal("1", m["TIPO_MOVTC"]);
+
+            VelraRen sinRespuesta = Nueva();
+            sinRespuesta.urlRespuesta = sinServidor;
+            Termina(() => sinRespuesta.VentaNormal("1001", 20, "R-21", "Ana Pérez", "Mesa 4", "ana@correo.mx", "CLAVE1"));
+            Assert.Equal("9999", sinRespuesta.estatus);
+            Assert.Equal(VelraRen.mensa, sinRespuesta.mensajeDelEstatus);
+            Assert.Equal("R-21", Guardados(sinRespuesta.idSolicitud).Single()["NUM_TRANSAC"]);
         }
 
         [Fact]
@@ -182,6 +199,10 @@ namespace PS_VelraRen.Tests
             Assert.Equal(venta.idReferencia, v.idReferencia);
             Assert.Equal(venta.codigoAutorizacion, v.codigoAutorizacion);
             Assert.Equal(guardados, servidor.Servicio.Movimientos.Count);
+
+            v.urlRespuesta = sinServidor;
+            Termina(() => v.accionCompara(venta.idSolicitud, "CLAVE1"));
+            Assert.Equal("9999", v.estatus);
         }
 
         [Fact]
@@ -197,6 +218,11 @@ namespace PS_VelraRen.Tests
             Assert.Equal(hoy, m["FECHA_MOVTC"]);   // GuardaMov, no GuardaFolio
             Assert.Equal("R-15", m["NUM_TRANSAC"]);
             Assert.Equal("1", m["TIPO_MOVTC"]);
+
+            v.urlRespuesta = sinServidor;
+            string sinRespuesta = null;
+            Termina(() => sinRespuesta = v.lectura(venta.idSolicitud, "CLAVE1"));
+            Assert.Equal("9999 --- " + VelraRen.mensa, sinRespuesta);
         }
 
         [Fact]

@@ -41,6 +41,7 @@ namespace Ejemplo
             string base_ = args[0].TrimEnd('/');
             velraRen.urlAccion = base_ + "/v2/nuevaventa.ashx";
             velraRen.urlRespuesta = base_ + "/v2/resultado.ashx";
+            velraRen.urlVerifica = base_ + "/v2/verificarids.ashx";
             velraRen.urlServicio = base_ + "/PSServiciosMP/PSServicioMP.svc";
 
             switch (args[1])

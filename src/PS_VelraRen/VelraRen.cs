@@ -19,6 +19,7 @@ namespace PS_VelraRen
 
         internal static string URL = "";
         internal static string URLR = "";
+        internal static string URLV = "";
         internal static string URLS = "http://webservices.example/PSServiciosMP/PSServicioMP.svc";
 
         public string estatus = "";
@@ -46,6 +47,7 @@ namespace PS_VelraRen
 
         public string urlAccion { get { return URL; } set { URL = value; } }
         public string urlRespuesta { get { return URLR; } set { URLR = value; } }
+        public string urlVerifica { get { return URLV; } set { URLV = value; } }
         public string urlServicio { get { return URLS; } set { URLS = value; } }
         
 
@@ -359,9 +361,9 @@ namespace PS_VelraRen
 
             cadena = "";
             string dato = "";
-            if (URL.Length == 0)
+            if (URLV.Length == 0)
             {
-                URL = "http://203.0.113.10/v2/verificarids.ashx";
+                URLV = "http://203.0.113.10/v2/verificarids.ashx";
             }
 
             WebClient webClient = new WebClient();
@@ -399,7 +401,7 @@ namespace PS_VelraRen
                     formData["Cadenaencriptada"] = cadena;
                 }
                 
-                byte[] responseBytes = webClient.UploadValues(URL, "POST", formData);
+                byte[] responseBytes = webClient.UploadValues(URLV, "POST", formData);
                 string responsefromserver = Encoding.UTF8.GetString(responseBytes);
                 xml = responsefromserver;
 

@@ -42,6 +42,7 @@ namespace PS_VelraRen.Tests
             {
                 urlAccion = direccion + "/v2/nuevaventa.ashx",
                 urlRespuesta = direccion + "/v2/resultado.ashx",
+                urlVerifica = direccion + "/v2/verificarids.ashx",
                 urlServicio = direccion + "/PSServiciosMP/PSServicioMP.svc"
             };
         }
@@ -183,7 +184,10 @@ namespace PS_VelraRen.Tests
         {
             VelraRen venta = Venta(42, "R-13");
 
-            Assert.Equal(venta.idSolicitud, Nueva().pideIdDenuevo(0, "R-13", 1001, "CLAVE1"));
+            VelraRen v = Nueva();
+            v.urlAccion = sinServidor;   // la búsqueda va a urlVerifica, no a la dirección de las ventas
+
+            Assert.Equal(venta.idSolicitud, v.pideIdDenuevo(0, "R-13", 1001, "CLAVE1"));
         }
 
         [Fact]

@@ -161,10 +161,12 @@ namespace PS_VelraRen.Tests
             v.Corte("1001", hoy);
             string corte = v.respuesta(v.idSolicitud, "");
 
-            Assert.Empty(Guardados(v.idSolicitud));
+            Assert.Equal("0", Guardados(v.idSolicitud).Single()["IMPORTE_MOVTC"]);
             Assert.Contains("<movimientos>3</movimientos><ventas>150.00</ventas><cancelaciones>50.00</cancelaciones><devoluciones>0.00</devoluciones>", corte);
             v.Corte("1001", hoy);
             Assert.Contains("<movimientos>0</movimientos>", v.respuesta(v.idSolicitud, ""));
+            v.Corte("1009", hoy);   // terminal desconocida: 900, sin importe que convertir
+            Assert.Equal("900", v.estatus);
         }
 
         [Fact]

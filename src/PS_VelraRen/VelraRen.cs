@@ -192,6 +192,7 @@ namespace PS_VelraRen
         internal static void accion()
         {
             cadena = "";
+            estatus_Guarda = false;
             if (URL.Length == 0)
             {
                 URL = "http://203.0.113.10/v2/nuevaventa.ashx";
@@ -582,7 +583,8 @@ namespace PS_VelraRen
                         }
                         else
                         {
-                            VelraRen.borrarLinea();
+                            if (estatus_Guarda)
+                            { VelraRen.borrarLinea(); }
                             estatusGuarda = false;
                         }
                     }                    
@@ -980,10 +982,8 @@ namespace PS_VelraRen
                     }
                     else
                     {
-                        //En caso de no guardar el movimiento elimina de la bitacora, 
-                        //ya que un posible escenario es que si falla el refrencia de bitacora no se guardaria
-                        //y se generaria doble cobro.
-                        VelraRen.borrarLinea();
+                        //En caso de no guardar el movimiento no se escribe en la bitacora;
+                        //accionFinal borra la ultima linea solo si guarda() la escribio.
                         estatus_Guarda = false;
                     }
                 }

@@ -575,7 +575,7 @@ namespace PS_VelraRen
                         }
                         
                         if (cliente.GuardaFolio(tipoTransaccion, tipoTarjeta,tipoEntrada, 0, numeroTarjeta, folio, Fecha, DateTime.Now.ToString("yyyyMMdd"),
-                        DateTime.Now.ToString("HH:mm:ss"),"", id_Solicitado, Convert.ToDecimal(importe_.Length > 0 ? importe_ : "0"),
+                        DateTime.Now.ToString("HH:mm:ss"),"", id_Solicitado, Convert.ToDecimal(importe_ == "" ? "0" : importe_),
                         0, 0, claveOperacion_,0,codigoAutorizacion, 0, terminal_, "9", referencia_) == "true")
                         {
                             VelraRen.escribteLog(DateTime.Now.ToString("dd-MM-yyyy") + " - " + referencia_ + " - " + id_Solicitado);
@@ -973,7 +973,7 @@ namespace PS_VelraRen
 
                     PSServicioMPClient cliente = new PSServicioMPClient(basicHttpBinding, endpointAddress);
                     if (cliente.GuardaMovimiento(0, "", 0, 0, "", "", "", DateTime.Now.ToString("yyyyMMdd"),
-                            DateTime.Now.ToString("HH:mm:ss"), "", Id_Operacion, Convert.ToDecimal(importe_.Length > 0 ? importe_ : "0"),
+                            DateTime.Now.ToString("HH:mm:ss"), "", Id_Operacion, Convert.ToDecimal(importe_ == "" ? "0" : importe_),
                             0, 0, claveOperacion_,0,"", 0, terminal_, "9", referencia_) == "true")
                     {
                         
@@ -1007,7 +1007,7 @@ namespace PS_VelraRen
                 PSServicioMPClient cliente = new PSServicioMPClient(basicHttpBinding, endpointAddress);
                 cliente.GuardaInvalida(referencia_);
                 if (cliente.GuardaMovimiento(0, "", 0, 0, "", "", "", DateTime.Now.ToString("yyyyMMdd"),
-                            DateTime.Now.ToString("HH:mm:ss"), "", "", Convert.ToDecimal(importe_.Length > 0 ? importe_ : "0"),
+                            DateTime.Now.ToString("HH:mm:ss"), "", "", Convert.ToDecimal(importe_ == "" ? "0" : importe_),
                             0, 0, claveOperacion_, 0, "", 0, terminal_, "9", referencia_) == "true")
                 {
 

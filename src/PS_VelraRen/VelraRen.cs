@@ -265,8 +265,7 @@ namespace PS_VelraRen
 
                 
                 byte[] responseBytes = webClient.UploadValues(VelraRen.URL, "POST", formData);
-                string responsefromserver = Encoding.UTF8.GetString(responseBytes);
-                VelraRen.xml = responsefromserver;
+                VelraRen.xml = Encoding.UTF8.GetString(responseBytes);
 
 
 
@@ -276,7 +275,7 @@ namespace PS_VelraRen
                 }
                 webClient.Dispose();
             }
-            catch (TimeoutException te)
+            catch (TimeoutException)
             {
                 VelraRen.xml = "";
                 VelraRen.mensa = "Se excedió tiempo de espera, intentelo más tarde.";
@@ -306,11 +305,10 @@ namespace PS_VelraRen
                 formData["Idsolicitud"] = idSolicitud.ToString();
                 formData["cadenaEncriptada"] = VelraRen.GetSHA1(idSolicitud + claveOperacion).ToLower();
                 byte[] responseBytes = webClient.UploadValues(URLR, "POST", formData);
-                string responsefromserver = Encoding.UTF8.GetString(responseBytes);
-                xml = responsefromserver;
+                xml = Encoding.UTF8.GetString(responseBytes);
                 webClient.Dispose();
             }
-            catch (TimeoutException te)
+            catch (TimeoutException)
             {
                 xml = "";
                 mensa = "Se excedió tiempo de espera, intentelo más tarde.";
@@ -403,12 +401,11 @@ namespace PS_VelraRen
                 }
                 
                 byte[] responseBytes = webClient.UploadValues(URLV, "POST", formData);
-                string responsefromserver = Encoding.UTF8.GetString(responseBytes);
-                xml = responsefromserver;
+                xml = Encoding.UTF8.GetString(responseBytes);
 
                 webClient.Dispose();
             }
-            catch (TimeoutException te)
+            catch (TimeoutException)
             {
                 xml = "";
                 mensa = "Se excedió tiempo de espera, intentelo más tarde.";

@@ -183,8 +183,6 @@ namespace PS_VelraRen
             VelraRen.parcializacion_ = "";
             VelraRen.diferimiento_ = "";
             VelraRen.folio_ = "";
-            URL = urlAccion;
-            URLR = urlRespuesta;
 
         }
 

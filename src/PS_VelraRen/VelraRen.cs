@@ -329,10 +329,9 @@ namespace PS_VelraRen
         {
             System.Security.Cryptography.SHA1 sha1 = System.Security.Cryptography.SHA1.Create();
             ASCIIEncoding encoding = new ASCIIEncoding();
-            byte[] stream = null;
             StringBuilder sb = new StringBuilder();
-            stream = sha1.ComputeHash(encoding.GetBytes(str));
-            for (int i = 0; i < stream.Length; i++) sb.AppendFormat("{0:x2}", stream[i]);
+            byte[] hash = sha1.ComputeHash(encoding.GetBytes(str));
+            for (int i = 0; i < hash.Length; i++) sb.AppendFormat("{0:x2}", hash[i]);
             return sb.ToString();
         }
 

@@ -41,7 +41,7 @@ namespace PS_VelraRen
         public string numeroTarjeta = "";
 
         private static string xml;
-        private static bool estatus_Guarda;
+        private static bool estatusGuardaMovimiento;
 
         
 
@@ -190,7 +190,7 @@ namespace PS_VelraRen
         internal static void accion()
         {
             cadena = "";
-            estatus_Guarda = false;
+            estatusGuardaMovimiento = false;
             if (URL.Length == 0)
             {
                 URL = "http://203.0.113.10/v2/nuevaventa.ashx";
@@ -577,7 +577,7 @@ namespace PS_VelraRen
                         }
                         else
                         {
-                            if (estatus_Guarda)
+                            if (estatusGuardaMovimiento)
                             { VelraRen.borrarLinea(); }
                             estatusGuarda = false;
                         }
@@ -972,13 +972,13 @@ namespace PS_VelraRen
                     {
                         
                         VelraRen.escribteLog(DateTime.Now.ToString("dd-MM-yyyy") + " - " + referencia_ + " - " + Id_Operacion);
-                        estatus_Guarda = true;
+                        estatusGuardaMovimiento = true;
                     }
                     else
                     {
                         //En caso de no guardar el movimiento no se escribe en la bitacora;
                         //accionFinal borra la ultima linea solo si guarda() la escribio.
-                        estatus_Guarda = false;
+                        estatusGuardaMovimiento = false;
                     }
                 }
             }
@@ -1006,12 +1006,12 @@ namespace PS_VelraRen
                 {
 
                     VelraRen.escribteLog(DateTime.Now.ToString("dd-MM-yyyy") + " - " + " - " + referencia_);
-                    estatus_Guarda = true;
+                    estatusGuardaMovimiento = true;
 
                 }
                 else
                 {
-                    estatus_Guarda = false;
+                    estatusGuardaMovimiento = false;
                 }
                 
 

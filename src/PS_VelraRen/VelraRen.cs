@@ -203,7 +203,7 @@ namespace PS_VelraRen
                 formData["Terminal"] = VelraRen.terminal_.ToString();
 
                 if (VelraRen.importe_.Length > 0)
-                { formData["Importe"] = VelraRen.importe_.ToString(); }
+                { formData["Importe"] = VelraRen.importe_; }
 
                 if (VelraRen.referencia_.Length > 0)
                 { formData["Referencia"] = VelraRen.referencia_; }
@@ -216,7 +216,7 @@ namespace PS_VelraRen
                         formData["Concepto"] = VelraRen.concepto_;
                         formData["Correo"] = VelraRen.correo_;
 
-                        cadena = VelraRen.GetSHA1("00" + VelraRen.terminal_.ToString() + VelraRen.importe_.ToString() + VelraRen.nombre_ + VelraRen.concepto_ + VelraRen.referencia_ + VelraRen.correo_ + VelraRen.claveOperacion_).ToLower();
+                        cadena = VelraRen.GetSHA1("00" + VelraRen.terminal_ + VelraRen.importe_ + VelraRen.nombre_ + VelraRen.concepto_ + VelraRen.referencia_ + VelraRen.correo_ + VelraRen.claveOperacion_).ToLower();
 
                         break;
                     case 1:
@@ -227,7 +227,7 @@ namespace PS_VelraRen
                         formData["Parcializacion"] = VelraRen.parcializacion_;
                         formData["Diferimiento"] = VelraRen.diferimiento_;
 
-                        cadena = VelraRen.GetSHA1("03" + VelraRen.terminal_.ToString() + VelraRen.importe_.ToString() + VelraRen.nombre_ + VelraRen.concepto_ + VelraRen.referencia_
+                        cadena = VelraRen.GetSHA1("03" + VelraRen.terminal_ + VelraRen.importe_ + VelraRen.nombre_ + VelraRen.concepto_ + VelraRen.referencia_
                             + VelraRen.correo_ + VelraRen.parcializacion_ + VelraRen.diferimiento_ + VelraRen.claveOperacion_).ToLower();
 
 
@@ -235,13 +235,13 @@ namespace PS_VelraRen
                     case 2:
                         formData["TipoPlan"] = "16";
                         formData["Folio"] = folio_;
-                        cadena = VelraRen.GetSHA1("16" + VelraRen.terminal_.ToString() + VelraRen.importe_.ToString() + VelraRen.referencia_ + VelraRen.folio_ + VelraRen.claveOperacion_).ToLower();
+                        cadena = VelraRen.GetSHA1("16" + VelraRen.terminal_ + VelraRen.importe_ + VelraRen.referencia_ + VelraRen.folio_ + VelraRen.claveOperacion_).ToLower();
 
                         break;
                     case 3:
                         formData["TipoPlan"] = "20";
                         formData["Folio"] = folio_;
-                        cadena = VelraRen.GetSHA1("20" + VelraRen.terminal_.ToString() + folio_ + VelraRen.claveOperacion_).ToLower();
+                        cadena = VelraRen.GetSHA1("20" + VelraRen.terminal_ + folio_ + VelraRen.claveOperacion_).ToLower();
 
                         break;
                     case 4:
@@ -251,7 +251,7 @@ namespace PS_VelraRen
                     case 5:
                         formData["TipoPlan"] = "17";
                         formData["Folio"] = VelraRen.folio_;
-                        cadena = VelraRen.GetSHA1("17" + VelraRen.terminal_.ToString() + VelraRen.importe_.ToString() + VelraRen.referencia_ + VelraRen.folio_ + VelraRen.claveOperacion_).ToLower();
+                        cadena = VelraRen.GetSHA1("17" + VelraRen.terminal_ + VelraRen.importe_ + VelraRen.referencia_ + VelraRen.folio_ + VelraRen.claveOperacion_).ToLower();
                         break;
 
 

@@ -720,12 +720,6 @@ namespace PS_VelraRen
 
                     if (Convert.ToInt32(tipoPlan_) != 3)
                     {
-                        BasicHttpBinding basicHttpBinding = new BasicHttpBinding();
-                        basicHttpBinding.OpenTimeout = new TimeSpan(0, 3, 0);
-                        basicHttpBinding.CloseTimeout = new TimeSpan(0, 3, 0);
-                        basicHttpBinding.SendTimeout = new TimeSpan(0, 3, 0);
-                        basicHttpBinding.ReceiveTimeout = new TimeSpan(0, 3, 0);
-                        
                         if (!transaccionExitosa)
                         {
                             codigoAutorizacion = "DENEGADO";

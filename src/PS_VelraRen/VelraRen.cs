@@ -463,10 +463,7 @@ namespace PS_VelraRen
                 {
                     //----------------------------------------------------------
                     XmlNodeList nFolio = element.GetElementsByTagName("folio");
-                    XmlNodeList nTerminal = element.GetElementsByTagName("terminal");
                     XmlNodeList nStatus = element.GetElementsByTagName("status");
-                    XmlNodeList nReferencia = element.GetElementsByTagName("referencia");
-                    XmlNodeList nImporte = element.GetElementsByTagName("importe");
                     XmlNodeList nFecha = element.GetElementsByTagName("fecha");
 
                     estatus = nStatus[0].InnerText;
@@ -490,9 +487,6 @@ namespace PS_VelraRen
                     else//lo contrario es que trajo mas informacion para guardar
                     {
                         XmlNodeList nTarjeta = element.GetElementsByTagName("tarjeta");
-                        XmlNodeList nNombre = element.GetElementsByTagName("nombre");
-                        XmlNodeList nCorreo = element.GetElementsByTagName("correo");
-                        XmlNodeList nConcepto = element.GetElementsByTagName("concepto");
                         XmlNodeList nCausadenegada = element.GetElementsByTagName("causaDenegada");
                         XmlNodeList nParcializacion = element.GetElementsByTagName("parcializacion");
 
@@ -520,9 +514,7 @@ namespace PS_VelraRen
 
                         if (element.ChildNodes.Count >= 16)
                         {
-                            XmlNodeList nCorte = element.GetElementsByTagName("corte");
                             XmlNodeList nAprobacion = element.GetElementsByTagName("Aprobacion");
-                            XmlNodeList nTipoPlan = element.GetElementsByTagName("tipoPlan");
                             XmlNodeList nDiferimiento = element.GetElementsByTagName("diferimiento");
                             XmlNodeList nTipoTarjeta = element.GetElementsByTagName("descripcion");
 
@@ -628,9 +620,7 @@ namespace PS_VelraRen
                 {
                     //----------------------------------------------------------
                     XmlNodeList nFolio = element.GetElementsByTagName("folio");
-                    XmlNodeList nTerminal = element.GetElementsByTagName("terminal");
                     XmlNodeList nStatus = element.GetElementsByTagName("status");
-                    XmlNodeList nReferencia = element.GetElementsByTagName("referencia");
                     XmlNodeList nImporte = element.GetElementsByTagName("importe");
                     XmlNodeList nFecha = element.GetElementsByTagName("fecha");
 
@@ -655,9 +645,6 @@ namespace PS_VelraRen
                     else//lo contrario es que trajo mas informacion para guardar
                     {
                         XmlNodeList nTarjeta = element.GetElementsByTagName("tarjeta");
-                        XmlNodeList nNombre = element.GetElementsByTagName("nombre");
-                        XmlNodeList nCorreo = element.GetElementsByTagName("correo");
-                        XmlNodeList nConcepto = element.GetElementsByTagName("concepto");
                         XmlNodeList nCausadenegada = element.GetElementsByTagName("causaDenegada");
                         XmlNodeList nParcializacion = element.GetElementsByTagName("parcializacion");
 
@@ -685,9 +672,7 @@ namespace PS_VelraRen
 
                         if (element.ChildNodes.Count >= 16)
                         {
-                            XmlNodeList nCorte = element.GetElementsByTagName("corte");
                             XmlNodeList nAprobacion = element.GetElementsByTagName("Aprobacion");
-                            XmlNodeList nTipoPlan = element.GetElementsByTagName("tipoPlan");
                             XmlNodeList nDiferimiento = element.GetElementsByTagName("diferimiento");
                             XmlNodeList nTipoTarjeta = element.GetElementsByTagName("descripcion");
 
@@ -832,9 +817,6 @@ namespace PS_VelraRen
                     else//lo contrario es que trajo mas informacion para guardar
                     {
                         XmlNodeList nTarjeta = element.GetElementsByTagName("tarjeta");
-                        XmlNodeList nNombre = element.GetElementsByTagName("nombre");
-                        XmlNodeList nCorreo = element.GetElementsByTagName("correo");
-                        XmlNodeList nConcepto = element.GetElementsByTagName("concepto");
                         XmlNodeList nCausadenegada = element.GetElementsByTagName("causaDenegada");
                         XmlNodeList nParcializacion = element.GetElementsByTagName("parcializacion");
 
@@ -862,7 +844,6 @@ namespace PS_VelraRen
 
                         if (element.ChildNodes.Count >= 16)
                         {
-                            XmlNodeList nCorte = element.GetElementsByTagName("corte");
                             XmlNodeList nAprobacion = element.GetElementsByTagName("Aprobacion");
                             XmlNodeList nTipoPlan = element.GetElementsByTagName("tipoPlan");
                             XmlNodeList nDiferimiento = element.GetElementsByTagName("diferimiento");

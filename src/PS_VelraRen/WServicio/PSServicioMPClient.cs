@@ -1,6 +1,3 @@
-using System.ServiceModel;
-using System.ServiceModel.Description;
-
 namespace PS_VelraRen.WServicio
 {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
